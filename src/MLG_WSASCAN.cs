@@ -7,7 +7,7 @@ namespace WSAScanWzd
     {
         /// <summary>
         /// Values are indexes into the WSASCAN.MLG string table. Unnumbered members count on from
-        /// the previous one, so ID_DELETE_IMAGE is 8 and IDS_CALIBRATE_RTN_FAIL is 52; adding one
+        /// the previous one, so ID_DELETE_IMAGE is 8 and IDS_CALIBRATE_RTN_FAIL is 50; adding one
         /// in the middle shifts every following id up to IDS_SUCCESS.
         /// </summary>
         public enum strID

@@ -2,7 +2,7 @@ using System;
 using WSBScan;
 using WSBUtility;
 using WSBGlobal;
-using MLG_WSASCAN;
+using static WSAScanWzd.MLG_WSASCAN;
 using WSBSystem;
 using System.IO;
 

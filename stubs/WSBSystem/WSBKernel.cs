@@ -1,0 +1,37 @@
+// Stand-in for the host program's recognition kernel types (namespace WSBKernel): the
+// recognition languages, numbered as AvJob.ParseCharset numbers them.
+namespace WSBKernel
+{
+    public enum WRECOG_CharSet
+    {
+        RECOG_CHARSET_UNKNOWN = 0,
+        UNKOWN = 0,
+        RECOG_CHARSET_TRADITIONAL_CHINESE = 0x0404,
+        RECOG_CHARSET_HONG_KONG_CHINESE = 0x0C04,
+        RECOG_CHARSET_SIMPLIFIED_CHINESE = 0x0804,
+        RECOG_CHARSET_ENGLISH = 0x09,
+        RECOG_CHARSET_GERMAN = 0x07,
+        RECOG_CHARSET_FRENCH = 0x0C,
+        RECOG_CHARSET_ITALIAN = 0x10,
+        RECOG_CHARSET_SPANISH = 0x0A,
+        RECOG_CHARSET_NORWEGIAN = 0x14,
+        RECOG_CHARSET_HUNGARIAN = 0x0E,
+        RECOG_CHARSET_POLISH = 0x15,
+        RECOG_CHARSET_SWEDISH = 0x1D,
+        RECOG_CHARSET_DUTCH = 0x13,
+        RECOG_CHARSET_TURKISH = 0x1F,
+        RECOG_CHARSET_RUSSIAN = 0x0419,
+        RECOG_CHARSET_JAPANESE = 0x0411,
+        RECOG_CHARSET_KOREAN = 0x0412,
+        RECOG_CHARSET_DANISH = 0x06,
+        RECOG_CHARSET_FINNISH = 0x0B,
+        RECOG_CHARSET_PORTUGUESE = 0x16,
+        RECOG_CHARSET_GREEK = 0x0408,
+        RECOG_CHARSET_BRAZILIAN = 0x0416,
+        RECOG_CHARSET_MEXICAN = 0x080A,
+        RECOG_CHARSET_CZECH = 0x0405,
+        RECOG_CHARSET_SLOVAK = 0x041B,
+        RECOG_CHARSET_ARABIC = 0x0401,
+        RECOG_CHARSET_THAI = 0x1054,
+    }
+}
