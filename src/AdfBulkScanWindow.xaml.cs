@@ -43,8 +43,6 @@ public partial class AdfBulkScanWindow {
   [Obsolete]
   public AdfBulkScanWindow(string[] cardList, bool isDoubleSide, ushort charset) {
     InitializeComponent();
-    // These subscriptions are never removed in the shown code, so the window stays reachable from
-    // the event source after it closes.
     GetSystem.GetEvent().OnAutoRecogCompleted += OnAutoRecogCompleted;
     GetSystem.GetEvent().OnCardInserted += OnCardInserted;
     Closing += AdfBulkScanWindow_Closing;
@@ -70,13 +68,15 @@ public partial class AdfBulkScanWindow {
   }
 
   /// <summary>
-  /// Blocks closing until canClose is set, then deletes the job files and refreshes the category
-  /// counts once.
+  /// Blocks closing until canClose is set, then stops listening to recognition, deletes the job
+  /// files and refreshes the category counts once.
   /// </summary>
   private void AdfBulkScanWindow_Closing(object sender, CancelEventArgs e) {
     if (!canClose)
       e.Cancel = true;
     else {
+      GetSystem.GetEvent().OnAutoRecogCompleted -= OnAutoRecogCompleted;
+      GetSystem.GetEvent().OnCardInserted -= OnCardInserted;
       if (jobs is not null) {
         foreach (var j in jobs)
           j?.DeleteAllFiles();

@@ -55,18 +55,17 @@ public partial class AdfPreviewWindow {
     canClose                                                        = false;
     progressBarEx.Visibility                                        = Visibility.Visible;
     progressBarEx.LabelShowMode                                     = XProgressBarEx.ShowMode.PERCENT;
-    // Progress is measured against the arrays built on load, not the gallery, so photos deleted in
-    // the preview still count here and are still queued.
-    progressBarEx.Maximum                                           = frontCards.Length;
+    // The cards left in the gallery are queued and counted, front and back paths by position.
+    progressBarEx.Maximum                                           = gallery.Photos.Count;
     progressBarEx.ShowInTaskBar                                     = true;
     progressBarEx.Value                                             = 0;
 
-    for (int i = 0; i < frontCards.Length; i++) {
+    for (int i = 0; i < gallery.Photos.Count; i++) {
       if (IsDoubleSide) {
-        recognizeIds.Add(AddCurrCardToReg(frontCards[i], backCards[i]));
+        recognizeIds.Add(AddCurrCardToReg(gallery.Photos[i].Path, gallery.BackPhotos[i].Path));
       }
       else {
-        recognizeIds.Add(AddCurrCardToReg(frontCards[i]));
+        recognizeIds.Add(AddCurrCardToReg(gallery.Photos[i].Path));
       }
     }
   }
@@ -127,15 +126,20 @@ public partial class AdfPreviewWindow {
       e.Cancel = true;
     }
     else {
+      GetSystem.GetEvent().OnAutoRecogCompleted -= OnAutoRecogCompleted;
+      GetSystem.GetEvent().OnCardInserted       -= OnCardInserted;
       GetSystem.GetEvent().NotifyUpdateAllCategoryNumber(null, null);
     }
   }
 
   private void DeleteSeclectedImage() {
-    // Only the front list is looked at, so Delete removes a front photo but never its back photo.
-    Photo image = gallery.PhotosListBox.SelectedItem as Photo;
-    if (image != null) {
-      gallery.Photos.Remove(image);
+    // The selected card goes: the selected photo, whichever list holds it, and with two sides the
+    // photo at the same position in the other list.
+    int index = gallery.PhotosListBox.SelectedIndex >= 0 ? gallery.PhotosListBox.SelectedIndex : gallery.BackPhotosListBox.SelectedIndex;
+    if (index >= 0) {
+      gallery.Photos.RemoveAt(index);
+      if (IsDoubleSide)
+        gallery.BackPhotos.RemoveAt(index);
     }
   }
 
