@@ -181,7 +181,6 @@ namespace WSBScan
         /// </summary>
         public int LoadImages(string target, CallbackDelegate cb)
         {
-            Directory.CreateDirectory(target);
             int copied = 0;
             foreach (string image in GetImages())
             {
