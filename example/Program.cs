@@ -39,10 +39,10 @@ namespace WSAScanWzd.Example
                     return new AdfBulkScanWindow(new List<AvJob> { job }, null);
 #pragma warning disable CS0612 // the host still opens the older bulk window
                 case "bulk":
-                    return new AdfBulkScanWindow(GetImages(folder), isDoubleSide, 0);
+                    return folder == null ? null : new AdfBulkScanWindow(GetImages(folder), isDoubleSide, 0);
 #pragma warning restore CS0612
                 case "preview":
-                    return new AdfPreviewWindow(GetImages(folder), isDoubleSide);
+                    return folder == null ? null : new AdfPreviewWindow(GetImages(folder), isDoubleSide);
                 case "calibrate":
                     return new WSCalibrateWZD();
                 case "offline":

@@ -145,17 +145,19 @@ public partial class AdfPreviewWindow {
 
   private void OnCardInserted(object sender, CardEventArgs e) {
     if (recognizeIds.Contains(e.ulRecogID)) {
-      // Updated directly on the calling thread, unlike the bulk window, which marshals through the
+      // The event may arrive off the UI thread, so the progress bar is updated through the
       // dispatcher.
-      progressBarEx.Value++;
+      Dispatcher.Invoke(() => { progressBarEx.Value++; });
     }
   }
 
   private void OnAutoRecogCompleted(object sender, EventArgs e) {
     Thread.Sleep(500);
     canClose = true;
-    progressBarEx.ForceHideTaskbarProgress();
-    Close();
+    Dispatcher.Invoke(() => {
+      progressBarEx.ForceHideTaskbarProgress();
+      Close();
+    });
   }
 
   private ulong AddCurrCardToReg(string frontFile, string backFile = null) {

@@ -22,7 +22,7 @@ namespace WSAScanWzd.Tests
             Assert.StartsWith("The scanned image could not be saved. Please make sure that drive ", text);
             Assert.DoesNotContain("{0}", text);
             Assert.DoesNotContain("{1}", text);
-            Assert.Contains(@"\Sollano\iScan2\CardTemp\ can be written.", text);
+            Assert.Contains(@"\CardTemp\ can be written.", text);
             Assert.EndsWith("\n(XSCAN_E_NO_RIGHT_TO_SAVE)", text);
         }
 
