@@ -48,6 +48,7 @@ public partial class AdfBulkScanWindow {
     Closing += AdfBulkScanWindow_Closing;
     this.cardList = cardList;
     IsDoubleSide = isDoubleSide;
+    categoryId = GetSystem.GetGlobalObj().CardCollection.GetCurrentAddCategoryID();
     frontCharset = ParseCharSet(charset);
     Loaded += AdfBulkScanWindow_OnLoaded;
   }
@@ -124,10 +125,16 @@ public partial class AdfBulkScanWindow {
       if (IsDoubleSide) {
         // Each recognition id is kept so that card-inserted events from other sources do not move
         // this window's progress bar.
-        recognizeIds.Add(AddCurrCardToReg(frontCharset, frontCards[i], backCards[i]));
+        lock (recognizeIds) recognizeIds.Add(AddCurrCardToReg(frontCharset, frontCards[i], backCards[i]));
       } else {
-        recognizeIds.Add(AddCurrCardToReg(frontCharset, frontCards[i]));
+        lock (recognizeIds) recognizeIds.Add(AddCurrCardToReg(frontCharset, frontCards[i]));
       }
+    }
+    // Nothing was queued (e.g. a single image in double-sided mode), so no completion event will
+    // come to close the window.
+    if (recognizeIds.Count == 0) {
+      canClose = true;
+      Close();
     }
     WriteLog(WSBUtility.LOG_LEVEL.DEBUG, "AdfBulkScanWindow loaded...done.");
   }
@@ -172,8 +179,8 @@ public partial class AdfBulkScanWindow {
         p.FixSide();
         if (!File.Exists(p.FrontFile)) {
           WriteLog(WSBUtility.LOG_LEVEL.ERROR, "Card " + p.FrontFile + " does not exist!");
-          // FailCount and recognizeIds are written from the worker thread here while the event
-          // handlers touch them as well.
+          // FailCount is written from the worker thread; recognizeIds is shared with the event
+          // handler, so it is only touched under its lock.
           FailCount++;
           continue;
         }
@@ -191,14 +198,16 @@ public partial class AdfBulkScanWindow {
           }
         }
         WriteLog(WSBUtility.LOG_LEVEL.DEBUG, "Recognizeing pair: front=" + p.FrontFile + ", back=" + p.BackFile + ".");
-        recognizeIds.Add(AddCurrCardToReg(ParseCharSet(p.CharSet), p.FrontFile, p.BackFile));
+        lock (recognizeIds) recognizeIds.Add(AddCurrCardToReg(ParseCharSet(p.CharSet), p.FrontFile, p.BackFile));
       }
     }
     WriteLog(WSBUtility.LOG_LEVEL.DEBUG, "LoadWorker_DoWork...done.");
   }
 
   private void OnCardInserted(object sender, CardEventArgs e) {
-    if (recognizeIds.Contains(e.ulRecogID)) {
+    bool isOwnCard;
+    lock (recognizeIds) isOwnCard = recognizeIds.Contains(e.ulRecogID);
+    if (isOwnCard) {
       // The event may arrive off the UI thread, so the progress bar is updated through the
       // dispatcher.
       Dispatcher.Invoke(() => { ProgressBarEx.Value++; });

@@ -80,15 +80,14 @@ namespace WSAScanWzd
                         {
                             if (!string.IsNullOrEmpty(lastFile)) // last is front
                             {
-                                // lastFile is a full path that still carries its extension, so
-                                // this EndsWith("_F") test is applied to a string ending in
-                                // ".png", ".jpg" or ".bmp".
-                                if (lastFile.EndsWith("_F"))
+                                if (Path.GetFileNameWithoutExtension(lastFile).EndsWith("_F"))
                                 {
                                     AvCardPair front = new AvCardPair() { FrontFile = lastFile };
                                     Files.Add(front);
                                 }
                             }
+                            // A back without its front stays, as a back-only pair.
+                            pair.BackFile = files[i];
                         }
                         Files.Add(pair);
                         last = null;
@@ -314,7 +313,7 @@ namespace WSAScanWzd
                     return 0x0401; // 1025
                 case "TH": case "th":
                     // Thai
-                    return 0x1054; // 4180
+                    return 0x041E; // 1054
                 default:
                     WSSystem.GetSystem().WriteLog("AdfImport", LOG_LEVEL.WARNING, "Unsupported language: " + charset);
                     return 0x00; // not supported

@@ -58,6 +58,7 @@ namespace WSAScanWzd
             IDS_CALIBRATE_RTN_WHITE_PAPER,
             IDS_CALIBRATE_RTN_NO_RIGHT_TO_SAVE,
             IDS_CALIBRATE_RTN_FAIL,
+            IDS_CALIBRATE_RTN_PAPER_EXIST,
 
             IDS_SUCCESS = 53,
             IDS_CALIBRATE_SUCCESS = 54,

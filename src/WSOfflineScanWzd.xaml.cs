@@ -121,7 +121,8 @@ namespace WSAScanWzd {
         }
 
         void backLoadImage_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e) {
-
+            // No more cards are queued, so the window may close even when no last card event came.
+            m_bIsRecoging = false;
         }
 
         void backgroundWorker_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e) {

@@ -90,7 +90,7 @@ namespace WSAScanWzd
                 case WSScan.XCALIBRATE_RTN_VALUE.XCALIBRATE_E_WHITE_PAPAER:
                     return strID.IDS_CALIBRATE_RTN_WHITE_PAPER;
                 case WSScan.XCALIBRATE_RTN_VALUE.XCALIBRATE_E_PAPER_EXIST:
-                    return strID.IDS_CALIBRATE_RTN_NO_RIGHT_TO_SAVE;
+                    return strID.IDS_CALIBRATE_RTN_PAPER_EXIST;
                 case WSScan.XCALIBRATE_RTN_VALUE.XCALIBRATE_E_SCANNER_INUSE_FAIL:
                 case WSScan.XCALIBRATE_RTN_VALUE.XCALIBRATE_E_INTERNAL_FAIL:
                     return strID.IDS_SCAN_PRE_SCANNER_BUSY;

@@ -47,7 +47,20 @@ namespace WSAScanWzd.Tests
 
             AvJob job = Parse();
 
-            Assert.Equal(new ushort[] { 0x0C04, 0x1054, 0 }, job.Files.Select(p => p.CharSet));
+            Assert.Equal(new ushort[] { 0x0C04, 0x041E, 0 }, job.Files.Select(p => p.CharSet));
+        }
+
+        [Fact]
+        public void OlderParseKeepsFrontsAndBacksThatHaveNoPartner()
+        {
+            string[] files = folder.Create("0001_01_F.jpg", "0001_02_B.jpg", "0002_01_F.jpg", "0003_02_B.jpg");
+            AvJob job = new AvJob();
+
+#pragma warning disable CS0612
+            job.ParseFolder(folder.Path);
+#pragma warning restore CS0612
+
+            Assert.Equal(new[] { (files[0], files[1]), (files[2], null), (null, files[3]) }, job.Files.Select(p => (p.FrontFile, p.BackFile)));
         }
 
         [Fact]

@@ -44,6 +44,7 @@ namespace WSAScanWzd.Tests
             Assert.Equal(strID.IDS_CALIBRATE_RTN_FAIL, XScanUtility.GetCalibrateErr(WSScan.XCALIBRATE_RTN_VALUE.XCALIBRATE_E_CALIBRATE_STATUS_UNCHECK));
             Assert.Equal(strID.IDS_SCAN_PRE_SCANNER_BUSY, XScanUtility.GetCalibrateErr(WSScan.XCALIBRATE_RTN_VALUE.XCALIBRATE_E_INTERNAL_FAIL));
             Assert.Equal(strID.IDS_SCAN_PRE_PAPER_NOT_EXIST, XScanUtility.GetCalibrateErr(WSScan.XCALIBRATE_RTN_VALUE.XCALIBRATE_E_NO_PAPER));
+            Assert.Equal(strID.IDS_CALIBRATE_RTN_PAPER_EXIST, XScanUtility.GetCalibrateErr(WSScan.XCALIBRATE_RTN_VALUE.XCALIBRATE_E_PAPER_EXIST));
             Assert.Equal(strID.IDS_CALIBRATE_SUCCESS, XScanUtility.GetCalibrateErr(WSScan.XCALIBRATE_RTN_VALUE.ALL_FINISHED));
         }
 

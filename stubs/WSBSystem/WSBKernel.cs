@@ -32,6 +32,6 @@ namespace WSBKernel
         RECOG_CHARSET_CZECH = 0x0405,
         RECOG_CHARSET_SLOVAK = 0x041B,
         RECOG_CHARSET_ARABIC = 0x0401,
-        RECOG_CHARSET_THAI = 0x1054,
+        RECOG_CHARSET_THAI = 0x041E,
     }
 }
