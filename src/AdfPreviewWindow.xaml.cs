@@ -62,10 +62,10 @@ public partial class AdfPreviewWindow {
 
     for (int i = 0; i < gallery.Photos.Count; i++) {
       if (IsDoubleSide) {
-        recognizeIds.Add(AddCurrCardToReg(gallery.Photos[i].Path, gallery.BackPhotos[i].Path));
+        lock (recognizeIds) recognizeIds.Add(AddCurrCardToReg(gallery.Photos[i].Path, gallery.BackPhotos[i].Path));
       }
       else {
-        recognizeIds.Add(AddCurrCardToReg(gallery.Photos[i].Path));
+        lock (recognizeIds) recognizeIds.Add(AddCurrCardToReg(gallery.Photos[i].Path));
       }
     }
   }
@@ -144,7 +144,9 @@ public partial class AdfPreviewWindow {
   }
 
   private void OnCardInserted(object sender, CardEventArgs e) {
-    if (recognizeIds.Contains(e.ulRecogID)) {
+    bool isOwnCard;
+    lock (recognizeIds) isOwnCard = recognizeIds.Contains(e.ulRecogID);
+    if (isOwnCard) {
       // The event may arrive off the UI thread, so the progress bar is updated through the
       // dispatcher.
       Dispatcher.Invoke(() => { progressBarEx.Value++; });
