@@ -35,7 +35,7 @@ namespace WSAScanWzd
         {
             // Reclaims scanner capture each time the window is activated, but only after
             // OnSourceInitialized has stored the handle.
-            if (m_hWnd != (IntPtr)0)
+            if (m_hWnd != IntPtr.Zero)
                 WScan.SetCapture();
         }
 
@@ -49,8 +49,7 @@ namespace WSAScanWzd
             source.AddHook(WndProc);
 
             WindowInteropHelper helper = new WindowInteropHelper(this);
-            IntPtr hwndIP = helper.Handle;
-            m_hWnd = (IntPtr)hwndIP;
+            m_hWnd = helper.Handle;
             
             // Scanner notifications come in on this registered message id: wParam is a SCAN_MSG
             // and lParam its payload.
@@ -96,10 +95,9 @@ namespace WSAScanWzd
         public void ChangeScannerImg()
         {
             string deviceName = WScan.GetMachineName();
-            Uri imgUri = null;
             // The default image; only the "Ultra A8 Scanner PP" model swaps it for a different
             // one.
-            imgUri = new Uri("pack://application:,,,/WSAScanWzd;component/Images/校正圖示-橫.png", UriKind.RelativeOrAbsolute);
+            Uri imgUri = new Uri("pack://application:,,,/WSAScanWzd;component/Images/校正圖示-橫.png", UriKind.RelativeOrAbsolute);
             switch (deviceName)
             {
                 case "Ultra A8 Scanner PP":
@@ -140,10 +138,10 @@ namespace WSAScanWzd
             {
                 WSSystem.GetSystem().WriteLog(LOGNAME, LOG_LEVEL.TEST, "WndProc[m_nRegMsg]...");
 
-                WSScan.SCAN_MSG msg2 = (WSScan.SCAN_MSG)wParam.ToInt32();
-                WSSystem.GetSystem().WriteLog(LOGNAME, LOG_LEVEL.TEST, "wParam : " + msg2);
+                WSScan.SCAN_MSG scanMsg = (WSScan.SCAN_MSG)wParam.ToInt32();
+                WSSystem.GetSystem().WriteLog(LOGNAME, LOG_LEVEL.TEST, "wParam : " + scanMsg);
 
-                switch (msg2)
+                switch (scanMsg)
                 {
                     case WSScan.SCAN_MSG.SCAN_MSG_STATUS:
                         WSScan.SCAN_STATUS scanStatus = (WSScan.SCAN_STATUS)lParam.ToInt32();
@@ -186,12 +184,12 @@ namespace WSAScanWzd
                         break;
                     case WSScan.SCAN_MSG.SCAN_MSG_CALIBRATE: //  校正 完畢
                         {
-                            WSScan.XCALIBRATE_RTN_VALUE calibrateRsult = (WSScan.XCALIBRATE_RTN_VALUE)((int)lParam);
-                            WSSystem.GetSystem().WriteLog(LOGNAME, LOG_LEVEL.TEST, "lParam : " + calibrateRsult);
-                            WSSystem.GetSystem().ShowMessageBox(GetString(XScanUtility.GetCalibrateErr(calibrateRsult)), MessageBoxButton.OK, this, MessageBoxImage.None, null, null, false);
+                            WSScan.XCALIBRATE_RTN_VALUE calibrateResult = (WSScan.XCALIBRATE_RTN_VALUE)((int)lParam);
+                            WSSystem.GetSystem().WriteLog(LOGNAME, LOG_LEVEL.TEST, "lParam : " + calibrateResult);
+                            WSSystem.GetSystem().ShowMessageBox(GetString(XScanUtility.GetCalibrateErr(calibrateResult)), MessageBoxButton.OK, this, MessageBoxImage.None, null, null, false);
                             // The result box is shown for every outcome, but the window only
                             // closes on ALL_FINISHED, so a failure leaves it open for another try.
-                            if (calibrateRsult == WSScan.XCALIBRATE_RTN_VALUE.ALL_FINISHED)
+                            if (calibrateResult == WSScan.XCALIBRATE_RTN_VALUE.ALL_FINISHED)
                             {
                                 // 校正成功
                                 Close();
@@ -214,8 +212,7 @@ namespace WSAScanWzd
             WSSystem.GetSystem().WriteLog(LOGNAME, LOG_LEVEL.TEST, "SetCaptureAfterResume...");
 
             WindowInteropHelper helper = new WindowInteropHelper(this);
-            IntPtr hwndIP = helper.Handle;
-            m_hWnd = (IntPtr)hwndIP;
+            m_hWnd = helper.Handle;
 
             WScan.SetSecondardCaller(m_hWnd);
             WSSystem.GetSystem().WriteLog(LOGNAME, LOG_LEVEL.TEST, "SetCaptureAfterResume... done");
