@@ -38,7 +38,7 @@ public partial class AdfBulkScanWindow {
   /// Longest side, in pixels, that an imported image may have; larger images are shrunk in place to
   /// this size before recognition.
   /// </summary>
-  private const int ADF_MAX_LANGTH = 1600;
+  private const int ADF_MAX_LENGTH = 1600;
 
   [Obsolete]
   public AdfBulkScanWindow(string[] cardList, bool isDoubleSide, ushort charset) {
@@ -185,16 +185,16 @@ public partial class AdfBulkScanWindow {
           continue;
         }
         var len = GetImageMaxLength(p.FrontFile, out var w, out var h);
-        if (len > ADF_MAX_LANGTH) {
+        if (len > ADF_MAX_LENGTH) {
           WriteLog(WSBUtility.LOG_LEVEL.WARN, "Card " + p.FrontFile + " is too large!");
           // The file is overwritten in place, so the recognizer reads the shrunken copy.
-          ConvertImageSize(p.FrontFile, w, h, ADF_MAX_LANGTH);
+          ConvertImageSize(p.FrontFile, w, h, ADF_MAX_LENGTH);
         }
         if (!string.IsNullOrEmpty(p.BackFile)) {
           len = GetImageMaxLength(p.BackFile, out w, out h);
-          if (len > ADF_MAX_LANGTH) {
+          if (len > ADF_MAX_LENGTH) {
             WriteLog(WSBUtility.LOG_LEVEL.WARN, "Card " + p.BackFile + " is too large!");
-            ConvertImageSize(p.BackFile, w, h, ADF_MAX_LANGTH);
+            ConvertImageSize(p.BackFile, w, h, ADF_MAX_LENGTH);
           }
         }
         WriteLog(WSBUtility.LOG_LEVEL.DEBUG, "Recognizeing pair: front=" + p.FrontFile + ", back=" + p.BackFile + ".");
@@ -288,8 +288,7 @@ public partial class AdfBulkScanWindow {
       img.Freeze();
       height = img.PixelHeight;
       width  = img.PixelWidth;
-      var len = Math.Max(img.PixelHeight, img.PixelWidth);
-      return (int)len;
+      return Math.Max(img.PixelHeight, img.PixelWidth);
     } catch (Exception e) {
       WriteLog(WSBUtility.LOG_LEVEL.FATAL, "Failed to load image: " + e.Message);
       return 0;
