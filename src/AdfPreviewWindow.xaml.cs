@@ -132,7 +132,7 @@ public partial class AdfPreviewWindow {
     }
   }
 
-  private void DeleteSeclectedImage() {
+  private void DeleteSelectedImage() {
     // The selected card goes: the selected photo, whichever list holds it, and with two sides the
     // photo at the same position in the other list.
     int index = gallery.PhotosListBox.SelectedIndex >= 0 ? gallery.PhotosListBox.SelectedIndex : gallery.BackPhotosListBox.SelectedIndex;
@@ -213,12 +213,12 @@ public partial class AdfPreviewWindow {
   }
 
   private void BtnDelete_OnClick(object sender, RoutedEventArgs e) {
-    DeleteSeclectedImage();
+    DeleteSelectedImage();
   }
 
   private void OnPreviewKeyDown(object sender, KeyEventArgs e) {
     if (e.Key == Key.Delete) {
-      DeleteSeclectedImage();
+      DeleteSelectedImage();
     }
   }
 
