@@ -27,7 +27,7 @@ namespace WSAScanWzd {
             OCS_OTHER = 2,
             OCS_SUCCESS = 3,
         };
-        OFF_CHECK_STATUS m_bLoadRtn;
+        OFF_CHECK_STATUS m_eLoadRtn;
 
         private bool m_bLoading = false;
 
@@ -105,7 +105,7 @@ namespace WSAScanWzd {
             m_bLoading = true;
 
             BackgroundWorker worker = sender as BackgroundWorker;
-            m_bLoadRtn = LoadScannerContent(worker);
+            m_eLoadRtn = LoadScannerContent(worker);
         }
 
         private void CloseWindow(System.Object sender, System.EventArgs e) {
@@ -126,7 +126,7 @@ namespace WSAScanWzd {
         }
 
         void backgroundWorker_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e) {
-            switch(m_bLoadRtn) {
+            switch(m_eLoadRtn) {
             case OFF_CHECK_STATUS.OCS_OTHER:
                 this.Close();
                 break;
@@ -144,7 +144,7 @@ namespace WSAScanWzd {
 
             case OFF_CHECK_STATUS.OCS_SUCCESS:
 
-                tbCardCound.Text = m_lImageCount.ToString();
+                tbCardCount.Text = m_lImageCount.ToString();
 
                 tbCard.Visibility = Visibility.Visible;
                 tbMsg.Visibility = Visibility.Collapsed;
@@ -250,7 +250,7 @@ namespace WSAScanWzd {
             if (GetOffScan().IsScannerReady()) {
                 OfflineScan.CallbackDelegate fn = new OfflineScan.CallbackDelegate(CopyImageCallBack);
 
-                int iRet = GetOffScan().LoadImages(GetSystem().GetCurrProject().GetPath(WCProject.ProjectFolderID.SCAN_OFFLINE), fn);
+                GetOffScan().LoadImages(GetSystem().GetCurrProject().GetPath(WCProject.ProjectFolderID.SCAN_OFFLINE), fn);
             }
             else {
             }
