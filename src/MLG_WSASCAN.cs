@@ -85,8 +85,7 @@ namespace WSAScanWzd
         {
             try
             {
-                strID temp = (strID)Enum.Parse(typeof(strID), oneStr);
-                return temp;
+                return (strID)Enum.Parse(typeof(strID), oneStr);
             }
             catch (Exception)
             {
